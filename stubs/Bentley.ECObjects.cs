@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Dynamic;
 using System.Globalization;
+using System.Linq;
 using Bentley.ECObjects.Instance;
 using Bentley.ECObjects.Schema;
 using Bentley.ECObjects.Standards;
@@ -106,6 +107,7 @@ namespace Bentley.ECObjects.Instance
    {
       readonly Dictionary<string, ECProperty> _properties = new Dictionary<string, ECProperty>();
       readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+      readonly Dictionary<string, Lambda> _calculations = new Dictionary<string, Lambda>();
 
       internal ECInstance(IEnumerable<ECProperty> properties)
       {
@@ -133,13 +135,14 @@ namespace Bentley.ECObjects.Instance
          if (property.Calculation == null)
             return _values[property.Name];
 
-         Interpreter interpreter = new Interpreter();
-         foreach (ECProperty input in _properties.Values)
-            if (input.Calculation == null)
-               interpreter.SetVariable(input.Name, _values[input.Name], input.Type);
+         ECProperty[] inputs = _properties.Values.Where(p => p.Calculation == null).ToArray();
          try
          {
-            return interpreter.Eval(property.Calculation.Expression);
+            // Parsed once per property, as the inputs of an instance do not change.
+            if (!_calculations.TryGetValue(property.Name, out Lambda calculation))
+               _calculations[property.Name] = calculation = new Interpreter().Parse(
+                  property.Calculation.Expression, inputs.Select(p => new Parameter(p.Name, p.Type)).ToArray());
+            return calculation.Invoke(inputs.Select(p => new Parameter(p.Name, p.Type, _values[p.Name])).ToArray());
          }
          catch (Exception)
          {
