@@ -108,6 +108,7 @@ namespace Bentley.ECObjects.Instance
       readonly Dictionary<string, ECProperty> _properties = new Dictionary<string, ECProperty>();
       readonly Dictionary<string, object> _values = new Dictionary<string, object>();
       readonly Dictionary<string, Lambda> _calculations = new Dictionary<string, Lambda>();
+      readonly ECProperty[] _inputs;
 
       internal ECInstance(IEnumerable<ECProperty> properties)
       {
@@ -116,6 +117,7 @@ namespace Bentley.ECObjects.Instance
             _properties[property.Name] = property;
             _values[property.Name] = property.Type.IsValueType ? Activator.CreateInstance(property.Type) : null;
          }
+         _inputs = _properties.Values.Where(p => p.Calculation == null).ToArray();
       }
 
       public string InstanceId { get; set; }
@@ -135,14 +137,13 @@ namespace Bentley.ECObjects.Instance
          if (property.Calculation == null)
             return _values[property.Name];
 
-         ECProperty[] inputs = _properties.Values.Where(p => p.Calculation == null).ToArray();
          try
          {
             // Parsed once per property, as the inputs of an instance do not change.
             if (!_calculations.TryGetValue(property.Name, out Lambda calculation))
                _calculations[property.Name] = calculation = new Interpreter().Parse(
-                  property.Calculation.Expression, inputs.Select(p => new Parameter(p.Name, p.Type)).ToArray());
-            return calculation.Invoke(inputs.Select(p => new Parameter(p.Name, p.Type, _values[p.Name])).ToArray());
+                  property.Calculation.Expression, _inputs.Select(p => new Parameter(p.Name, p.Type)).ToArray());
+            return calculation.Invoke(_inputs.Select(p => new Parameter(p.Name, p.Type, _values[p.Name])).ToArray());
          }
          catch (Exception)
          {
