@@ -34,9 +34,9 @@ namespace Syrofen.SCADA.Domain.Support
          if (result != null)
          {
             double results;
-            // When parsing fails, TryParse leaves the result at 0, so an unparsable result becomes
-            // 0 rather than NaN.
-            double.TryParse(result.StringValue, NumberStyles.Any, CultureInfo.CurrentCulture, out results);
+            // A result that is no number, such as a failed evaluation, is NaN rather than 0.
+            if (!double.TryParse(result.StringValue, NumberStyles.Any, CultureInfo.CurrentCulture, out results))
+               return double.NaN;
             return results;
          }
 

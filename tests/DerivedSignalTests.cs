@@ -51,6 +51,8 @@ namespace Syrofen.SCADA.Domain.Support.Tests
 
          Assert.Equal(4.0, handler.CalculateSignalValue(new IDerivedSignalFormulaParameterValue[] { new ParameterValue("P0", 10), new ParameterValue("P1", 3) }));
          Assert.Equal(-3.0, handler.CalculateSignalValue(new IDerivedSignalFormulaParameterValue[] { new ParameterValue("P0", 1), new ParameterValue("P1", 3) }));
+         // An evaluation that fails is no number, not 0.
+         Assert.Equal(double.NaN, Compile("(int)<Head> / (int)<Flow>").CalculateSignalValue(new IDerivedSignalFormulaParameterValue[] { new ParameterValue("P0", 1), new ParameterValue("P1", 0) }));
       }
 
       [Fact]
