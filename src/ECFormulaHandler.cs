@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Bentley.ECObjects;
 using Bentley.ECObjects.Expressions;
 using Bentley.ECObjects.Instance;
@@ -90,7 +91,7 @@ namespace Syrofen.SCADA.Domain.Support
             _ExpData.Parameters.ToList().ForEach(pd => ecClass.Add(new ECProperty(pd.ParameterName, ECObjects.DoubleType)));
 
             foreach (IDerivedSignalFormulaParameter pd in _ExpData.Parameters)
-               testFormula = testFormula.Replace(pd.ParameterName, string.Format("TestInstance.{0}", pd.ParameterName));
+               testFormula = Regex.Replace(testFormula, string.Format(@"(?<![\w.]){0}\b", Regex.Escape(pd.ParameterName)), string.Format("TestInstance.{0}", pd.ParameterName));
 
             StringCollection symbolSet = new StringCollection { "System.Math", "System.Path", "System.String", "System.Environment" };
             ECContext context = new ECContext(ECContext.Globals);

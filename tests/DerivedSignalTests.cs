@@ -68,6 +68,9 @@ namespace Syrofen.SCADA.Domain.Support.Tests
 
          Assert.False(Compile("<Head> +* <Flow>").Validate(out message, known));
          Assert.StartsWith("The formula is not valid: ", message);
+
+         // P1 is part of P10, and each must still be read as itself.
+         Assert.True(Compile(string.Join(" + ", Enumerable.Range(0, 11).Select(i => "<S" + i + ">"))).Validate(out message, name => true), message);
       }
 
       [Fact]
