@@ -45,7 +45,7 @@ namespace Syrofen.SCADA.Domain.Support
          ParameterData = parameterData;
          ActiveIndex = 0;
          Index1 = 0;
-         Index2 = 1;
+         Index2 = vals.Count == 1 ? 0 : 1;
          Values = vals;
 
          BackTolerance = backTolInHours;
@@ -54,8 +54,8 @@ namespace Syrofen.SCADA.Domain.Support
 
       public ISignalValue NextBestSignalForDateTime(DateTime reference)
       {
-         // A series with fewer than two values never enters the loop and always yields the bad
-         // signal.
+         // An empty series never enters the loop and always yields the bad signal. A single value
+         // starts as its own interval, so the start and end checks can match it.
          while (Index2 < Values.Count)
          {
              // A reference before the first sample still matches it when the gap is within the

@@ -100,6 +100,11 @@ namespace Syrofen.SCADA.Domain.Support.Tests
          Assert.Equal(new[] { 0.0, 10, 60, 80, 120 }, values.Select(v => (v.TimeStamp - T0).TotalMinutes));
          // Flow at 120 is 40 minutes past its last sample, beyond the 30-minute tolerance.
          Assert.Equal(new[] { 9.0, 9, 18, 18, double.NaN }, values.Select(v => v.Value));
+
+         // A series of one sample still matches it within tolerance.
+         source.Signals["Level"] = Samples((50, 5));
+         hydrater = new DerivedSignalHydrater("Drop", new ExpressionParser().ParseExpression("<Head> - <Level>"), new ECFormulaHandler(), source);
+         Assert.Equal(new[] { double.NaN, 15, 15, double.NaN }, hydrater.GetValues(T0, T0.AddMinutes(120)).Select(v => v.Value));
       }
 
       [Fact]
