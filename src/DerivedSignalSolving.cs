@@ -68,7 +68,7 @@ namespace Syrofen.SCADA.Domain.Support
 
              if (reference < StartDateTime)
              {
-                ActiveIndex = -1;
+                ActiveIndex = SIGNAL_NOT_FOUND;
                 return NullBadSignal;
              }
 
@@ -82,7 +82,7 @@ namespace Syrofen.SCADA.Domain.Support
              
              if (reference > EndDateTime)
              {
-                ActiveIndex = -1;
+                ActiveIndex = SIGNAL_NOT_FOUND;
                 return NullBadSignal;   
              }
 
@@ -128,7 +128,7 @@ namespace Syrofen.SCADA.Domain.Support
                 {
                    // Neither neighbour is within tolerance, so the parameter gets the bad signal
                    // for this time.
-                   ActiveIndex = -1;
+                   ActiveIndex = SIGNAL_NOT_FOUND;
                 }
 
                 return ActiveSignal;
@@ -153,7 +153,7 @@ namespace Syrofen.SCADA.Domain.Support
       }
 
       public IDerivedSignalFormulaParameter ParameterData { get; }
-      public ISignalValue ActiveSignal => ActiveIndex == -1 ? NullBadSignal : Values[ActiveIndex];
+      public ISignalValue ActiveSignal => ActiveIndex == SIGNAL_NOT_FOUND ? NullBadSignal : Values[ActiveIndex];
 
       private ISignalValue NullBadSignal => SignalValue.None;
 

@@ -24,8 +24,7 @@ namespace Syrofen.SCADA.Domain.Support
                     this.CompareValue = new Predicate<object>(this.IsEqual);
                     break;
                 default:
-                    throw new InvalidOperationException(
-                      "The relational operator passed to a constructor for a transformation rule was not handled.");
+                    throw new InvalidOperationException(OPERATOR_NOT_HANDLED);
             }
         }
 

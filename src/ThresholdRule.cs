@@ -38,8 +38,7 @@ namespace Syrofen.SCADA.Domain.Support
                     this.CompareThreshold = new Predicate<double>(this.IsLessOrEqual);
                     break;
                 default:
-                    throw new InvalidOperationException(
-                      "The relational operator passed to a constructor for a transformation rule was not handled.");
+                    throw new InvalidOperationException(OPERATOR_NOT_HANDLED);
             }
         }
 
