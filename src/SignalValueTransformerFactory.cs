@@ -70,16 +70,16 @@ namespace Syrofen.SCADA.Domain.Support
             switch (scadaValueType)
             {
                 case ScadaValueType.PipeStatus:
-                    transformValueField = (IField)(IEditField)collectionFieldListManager.Field("TransformPipeStatus");
+                    transformValueField = (IEditField)collectionFieldListManager.Field("TransformPipeStatus");
                     break;
                 case ScadaValueType.PumpStatus:
-                    transformValueField = (IField)(IEditField)collectionFieldListManager.Field("TransformPumpStatus");
+                    transformValueField = (IEditField)collectionFieldListManager.Field("TransformPumpStatus");
                     break;
                 case ScadaValueType.ValveStatus:
-                    transformValueField = (IField)(IEditField)collectionFieldListManager.Field("TransformValveStatus");
+                    transformValueField = (IEditField)collectionFieldListManager.Field("TransformValveStatus");
                     break;
                 case ScadaValueType.GPVStatus:
-                    transformValueField = (IField)(IEditField)collectionFieldListManager.Field("TransformValveStatus");
+                    transformValueField = (IEditField)collectionFieldListManager.Field("TransformValveStatus");
                     break;
                 case ScadaValueType.TankStatus:
                     // Tank status has no transform field, so tank readings are never transformed
@@ -94,7 +94,7 @@ namespace Syrofen.SCADA.Domain.Support
             filterContextCollection.Add(targetElementField, ComparisonOperator.Equal, (int)transformationElementType);
             if (scadaValueType == ScadaValueType.GPVStatus)
             {
-                IField valveStatusField = (IField)(IEditField)collectionFieldListManager.Field("TransformValveStatus");
+                IField valveStatusField = (IEditField)collectionFieldListManager.Field("TransformValveStatus");
                 // For GPV status, rules that map to Inactive are filtered out, so a GPV reading
                 // never resolves to Inactive through these rules.
                 filterContextCollection.Add(valveStatusField, ComparisonOperator.NotEqual, (int)TransformValveStatus.Inactive);
@@ -119,13 +119,13 @@ namespace Syrofen.SCADA.Domain.Support
                 {
                     case TransformType.SubstituteTransform:
                         string sourceValue = Convert.ToString(matchingValueField.GetValue(id), CultureInfo.InvariantCulture);
-                        signalRule = (ISignalRule)new SubstituteRule(relationalOperator, (object)sourceValue, toTransform);
+                        signalRule = new SubstituteRule(relationalOperator, sourceValue, toTransform);
                         break;
                     case TransformType.ThresholdTransform:
                         object thresholdValue = thresholdValueField.GetValue(id);
                         // A threshold stored as anything other than a boxed double, null included,
                         // becomes 0.0.
-                        signalRule = (ISignalRule)new ThresholdRule(relationalOperator, thresholdValue is double ? (double)thresholdValue : 0.0,
+                        signalRule = new ThresholdRule(relationalOperator, thresholdValue is double ? (double)thresholdValue : 0.0,
                           toTransform);
                         break;
                     default:
@@ -146,7 +146,7 @@ namespace Syrofen.SCADA.Domain.Support
                     defaultUsed = relationalOperator == RelationalOperator.Default;
                 }
             }
-            return (ISignalValueTransformer)new SignalValueTransformer((IEnumerable<ISignalRule>)signalRules);
+            return new SignalValueTransformer((IEnumerable<ISignalRule>)signalRules);
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace Syrofen.SCADA.Domain.Support
         /// <summary>
         /// Builds a catch-all rule that matches every reading.
         /// </summary>
-        public SubstituteRule(double result) : this(RelationalOperator.Default, (object)null, result) { }
+        public SubstituteRule(double result) : this(RelationalOperator.Default, null, result) { }
 
         private Predicate<object> CompareValue { get; set; }
 
@@ -49,8 +49,8 @@ namespace Syrofen.SCADA.Domain.Support
         private bool IsEqual(object value)
         {
             return string.Compare(
-              Convert.ToString(this.SourceValue, (IFormatProvider)CultureInfo.InvariantCulture).Trim(),
-              Convert.ToString(value, (IFormatProvider)CultureInfo.InvariantCulture).Trim(),
+              Convert.ToString(this.SourceValue, CultureInfo.InvariantCulture).Trim(),
+              Convert.ToString(value, CultureInfo.InvariantCulture).Trim(),
               true) == 0;
         }
 
