@@ -114,7 +114,7 @@ namespace Syrofen.SCADA.Domain.Support
             }
 
             ECEvaluator eval = new ECEvaluator(context);
-            ECEvaluationResult val = eval.EvaluateValueExpression(testFormula);
+            eval.EvaluateValueExpression(testFormula);
          }
          catch (Exception ex)
          {
