@@ -99,15 +99,15 @@ namespace Syrofen.SCADA.Domain.Support
 
                 // Both gaps are in hours. With samples at 10:00 and 11:00, a reference at 10:15
                 // gives back 0.25 and forward 0.75.
-                double backTol = (reference - firstT.TimeStamp).TotalHours;
-                double forwardTol = (secondT.TimeStamp - reference).TotalHours;
+                double backGap = (reference - firstT.TimeStamp).TotalHours;
+                double forwardGap = (secondT.TimeStamp - reference).TotalHours;
 
-                if (backTol <= BackTolerance && forwardTol <= ForwardTolerance)
+                if (backGap <= BackTolerance && forwardGap <= ForwardTolerance)
                 {
                    // The nearer sample wins, and a tie goes to the earlier one.
-                   if (backTol < forwardTol)
+                   if (backGap < forwardGap)
                       ActiveIndex = Index1;
-                   else if (forwardTol < backTol)
+                   else if (forwardGap < backGap)
                    {
                       ActiveIndex = Index2;
                    }
@@ -116,11 +116,11 @@ namespace Syrofen.SCADA.Domain.Support
                       ActiveIndex = Index1;
                    }
                 }
-                else if (backTol <= BackTolerance)
+                else if (backGap <= BackTolerance)
                 {
                    ActiveIndex = Index1;
                 }
-                else if (forwardTol <= ForwardTolerance)
+                else if (forwardGap <= ForwardTolerance)
                 {
                    ActiveIndex = Index2;
                 }
